@@ -10,7 +10,7 @@ using Microsoft.VisualBasic.FileIO;
 
 namespace MatrixExplorer
 {
-  internal class SavedLayout
+  public class SavedLayout
   {
     public int Rows = 2;
     public int Cols = 3;
@@ -27,6 +27,7 @@ namespace MatrixExplorer
     public Rectangle WindowBounds = Rectangle.Empty;
     public FormWindowState WindowState;
     public List<PaneSettings> PaneStates = new List<PaneSettings>();
+    public List<string> Favorites = new List<string>();
 
     /// <summary>
     /// A bounds value only counts as saved when both sides are positive, so the default
@@ -301,7 +302,7 @@ namespace MatrixExplorer
     /// Trims each entry, lower-cases it and prefixes a dot, then drops blanks, a bare "." and
     /// case-insensitive duplicates. For example " TXT", ".txt", "." gives only ".txt".
     /// </summary>
-    static IEnumerable<string> NormalizeExtensionValues(IEnumerable<string> extensions)
+    internal static IEnumerable<string> NormalizeExtensionValues(IEnumerable<string> extensions)
     {
       if (extensions == null)
         yield break;
@@ -329,7 +330,7 @@ namespace MatrixExplorer
     private readonly NumericUpDown _maxResults;
   }
 
-  internal class PaneSettings
+  public class PaneSettings
   {
     public string Path = "";
     public string ViewMode = "";
