@@ -63,6 +63,7 @@ namespace MatrixExplorer
             AddButton(_navBar, "デスクトップ", NavIcons.Desktop(), delegate { LoadFolder(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), 0); });
             AddButton(_navBar, "最新の情報に更新", NavIcons.Refresh(), delegate { Reload(); });
             _address.ToolTipText = "アドレス";
+            _address.Spring = true;
             _address.KeyDown += delegate(object sender, KeyEventArgs e)
             {
                 if (e.KeyCode != Keys.Enter)
@@ -222,23 +223,6 @@ namespace MatrixExplorer
                 g.FillRectangle(brush, 1, 4, 14, 10);
             }
             return bitmap;
-        }
-
-        protected override void OnLayout(LayoutEventArgs e)
-        {
-            base.OnLayout(e);
-            int others = 0;
-            foreach (ToolStripItem item in _navBar.Items)
-            {
-                if (item != _address)
-                    others += item.Width + item.Margin.Horizontal;
-            }
-            int width = Math.Max(60, _navBar.DisplayRectangle.Width - others - 8);
-            if (_address.FixedWidth != width)
-            {
-                _address.FixedWidth = width;
-                _navBar.PerformLayout();
-            }
         }
 
         void SetStatus(string text)
@@ -835,22 +819,33 @@ namespace MatrixExplorer
     }
 
     /// <summary>
-    /// Mono gives a ToolStripTextBox no width of its own (it lays it out 0 px wide); this one
-    /// takes FixedWidth, on Windows too.
+    /// Mono gives a ToolStripTextBox no width of its own, and leaves its text box behind when a
+    /// layout moves it; this one is 120 px wide, or with Spring takes the room that the other
+    /// items leave, so that it never overflows.
     /// </summary>
     internal class WideToolStripTextBox : ToolStripTextBox
     {
-        public int FixedWidth = 120;
+        public bool Spring;
 
         public override Size GetPreferredSize(Size constrainingSize)
         {
-            return new Size(FixedWidth, base.GetPreferredSize(constrainingSize).Height);
+            int width = 120;
+            if (Spring && Owner != null)
+            {
+                width = Owner.DisplayRectangle.Width - Margin.Horizontal - 8;
+                foreach (ToolStripItem item in Owner.Items)
+                {
+                    if (item != this)
+                        width -= item.Width + item.Margin.Horizontal;
+                }
+            }
+            return new Size(Math.Max(60, width), base.GetPreferredSize(constrainingSize).Height);
         }
 
         protected override void OnBoundsChanged()
         {
             base.OnBoundsChanged();
-            Control.Width = Width;
+            Control.Bounds = Bounds;
         }
     }
 }

@@ -65,5 +65,72 @@ namespace MatrixExplorer.Tests
                 Assert.False(form.Settings.HasWindowBounds);
             }
         }
+    
+        [Fact]
+        public void ThemeMenuRecoloursTheWindowAndIsRestored()
+        {
+            string config = Ui.NewFolder();
+            AppTheme noir = AppTheme.CreateDefaults()[4];
+            using (MainForm form = Ui.Start(config))
+            {
+                Ui.ClickMenu(form, "表示", "テーマ", noir.Name);
+                Assert.Equal(noir.Background, form.BackColor);
+                Assert.Equal(noir.Surface, Ui.List(form.Panes[5]).BackColor);
+                Assert.Equal(noir.Ink, Ui.List(form.Panes[5]).ForeColor);
+                Assert.IsType<CleanToolStripRenderer>(Ui.Find<ToolStrip>(form.Panes[5], null).Renderer);
+                form.Close();
+            }
+            using (MainForm form = Ui.Start(config))
+                Assert.Equal(noir.Background, form.BackColor);
+
+            File.WriteAllText(MainForm.SettingsPath, File.ReadAllText(MainForm.SettingsPath).Replace(noir.Name, "no such theme"));
+            using (MainForm form = Ui.Start(config))
+                Assert.Equal(AppTheme.CreateDefaults()[0].Background, form.BackColor);
+        }
+
+        [Fact]
+        public void LayoutMenuRebuildsTheGridKeepingPaneStatesInOrder()
+        {
+            string config = Ui.NewFolder();
+            string folder = Ui.NewFolder();
+            using (MainForm form = Ui.Start(config))
+            {
+                Ui.Open(form.Panes[1], folder);
+                Ui.ClickMenu(form, "表示", "レイアウト", "行数", "1");
+                Ui.ClickMenu(form, "表示", "レイアウト", "列数", "4");
+                Assert.Equal(4, form.Panes.Count);
+                Assert.Equal(4, Ui.Find<TableLayoutPanel>(form, null).ColumnCount);
+                Ui.WaitFor(delegate { return form.Panes[1].CurrentPath == folder; });
+                Assert.Equal(4, Ui.List(form.Panes[3]).PaneNumber);
+                form.Close();
+            }
+            using (MainForm form = Ui.Start(config))
+            {
+                Assert.Equal(4, form.Panes.Count);
+                Assert.Equal(folder, form.Panes[1].CurrentPath);
+            }
+        }
+
+        [Fact]
+        public void SwapButtonsTradePaneStatesWithTheNeighbour()
+        {
+            string left = Ui.NewFolder();
+            string right = Ui.NewFolder();
+            using (MainForm form = Ui.Start(Ui.NewFolder()))
+            {
+                Ui.Open(form.Panes[0], left);
+                Ui.Open(form.Panes[1], right);
+                Assert.False(Ui.Find<ToolStripItem>(form.Panes[0], "左のペインと入れ替え").Enabled);
+                Assert.False(Ui.Find<ToolStripItem>(form.Panes[0], "上のペインと入れ替え").Enabled);
+                Assert.True(Ui.Find<ToolStripItem>(form.Panes[0], "下のペインと入れ替え").Enabled);
+
+                Ui.Click(form.Panes[0], "右のペインと入れ替え");
+                Ui.WaitFor(delegate { return form.Panes[0].CurrentPath == right && form.Panes[1].CurrentPath == left; });
+                Assert.Equal(1, Ui.List(form.Panes[0]).PaneNumber);
+
+                Ui.Click(form.Panes[1], "下のペインと入れ替え");
+                Ui.WaitFor(delegate { return form.Panes[4].CurrentPath == left && form.Panes[1].CurrentPath == ""; });
+            }
+        }
     }
 }

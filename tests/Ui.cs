@@ -55,6 +55,29 @@ namespace MatrixExplorer.Tests
             Find<ToolStripItem>(root, text).PerformClick();
         }
 
+        /// <summary>Clicks a menu strip item by its path of texts, such as 表示, テーマ, ノワール.</summary>
+        public static void ClickMenu(Form form, params string[] path)
+        {
+            ToolStripItemCollection items = Find<MenuStrip>(form, null).Items;
+            ToolStripMenuItem item = null;
+            foreach (string text in path)
+            {
+                item = (ToolStripMenuItem)items[IndexOf(items, text)];
+                items = item.DropDownItems;
+            }
+            item.PerformClick();
+        }
+
+        static int IndexOf(ToolStripItemCollection items, string text)
+        {
+            for (int index = 0; index < items.Count; index++)
+            {
+                if (items[index].Text == text)
+                    return index;
+            }
+            throw new ArgumentException(text);
+        }
+
         public static string[] Names(FilePane pane)
         {
             ListView list = List(pane);
