@@ -153,11 +153,7 @@ namespace MatrixExplorer
             _tree.Sorted = true;
             _tree.HideSelection = false;
             _tree.BeforeExpand += TreeBeforeExpand;
-            _tree.AfterSelect += delegate(object sender, TreeViewEventArgs e)
-            {
-                if (e.Action != TreeViewAction.Unknown)
-                    LoadFolder((string)e.Node.Tag, 0);
-            };
+            _tree.AfterSelect += delegate(object sender, TreeViewEventArgs e) { LoadFolder((string)e.Node.Tag, 0); };
 
             _split.Dock = DockStyle.Fill;
             _split.Panel1Collapsed = true;
@@ -537,7 +533,12 @@ namespace MatrixExplorer
             {
                 if (_tabs.GetTabRect(index).Contains(e.Location))
                 {
+                    bool selected = index == _tabs.SelectedIndex;
+                    _updatingTabs = true;
                     _tabs.TabPages.RemoveAt(index);
+                    _updatingTabs = false;
+                    if (selected)
+                        LoadFolder((string)_tabs.SelectedTab.Tag, 0);
                     return;
                 }
             }
