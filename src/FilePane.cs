@@ -43,7 +43,7 @@ namespace MatrixExplorer
         MediaViewerControl _viewer;
         string _path = "";
         string _status = "";
-        string _viewMode = "詳細";
+        string _viewMode;
         int _sortColumn;
         bool _sortAscending = true;
         int _generation;
@@ -73,8 +73,6 @@ namespace MatrixExplorer
             };
             _navBar.Items.Add(_address);
             AddButton(_navBar, "移動", NavIcons.Go(), delegate { LoadFolder(_address.Text.Trim(), 0); });
-            _backButton.Enabled = false;
-            _forwardButton.Enabled = false;
 
             _filter.ToolTipText = "フィルター (Enter でサブフォルダーも検索)";
             _filter.TextChanged += delegate { Reload(); };
@@ -172,8 +170,6 @@ namespace MatrixExplorer
             _icons["folder"] = new ShellIconBitmaps(FolderBitmap(16), FolderBitmap(32), FolderBitmap(48), FolderBitmap(96));
             _icons["file"] = new ShellIconBitmaps(null, null, null, null);
             ApplyIconSize();
-            SetViewMode(_viewMode);
-            SetSort(0, true);
         }
 
         public int PaneNumber
@@ -803,6 +799,8 @@ namespace MatrixExplorer
             SetSort(MainForm.Clamp(settings.SortColumn, 0, 3), settings.SortAscending);
             _back.Clear();
             _forward.Clear();
+            _backButton.Enabled = false;
+            _forwardButton.Enabled = false;
             _path = settings.Path;
             if (IsHandleCreated)
                 Reload();

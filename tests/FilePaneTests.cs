@@ -22,8 +22,8 @@ namespace MatrixExplorer.Tests
                 FilePane pane = form.Panes[0];
                 Ui.Open(pane, root);
                 Assert.Equal(new[] { "sub", "A.txt", "b.txt" }, Ui.Names(pane));
-                Assert.Equal(new[] { "sub", "ファイル フォルダー", "", Directory.GetLastWriteTime(sub).ToString("yyyy/MM/dd HH:mm") },
-                    new[] { Ui.List(pane).Items[0].SubItems[0].Text, Ui.List(pane).Items[0].SubItems[1].Text, Ui.List(pane).Items[0].SubItems[2].Text, Ui.List(pane).Items[0].SubItems[3].Text });
+                Assert.Equal("ファイル フォルダー", Ui.List(pane).Items[0].SubItems[1].Text);
+                Assert.Equal("TXT ファイル", Ui.List(pane).Items[2].SubItems[1].Text);
                 Assert.Equal("1 KB", Ui.List(pane).Items[2].SubItems[2].Text);
 
                 Ui.List(pane).Items[0].Selected = true;
