@@ -279,6 +279,8 @@ namespace MatrixExplorer
             PaneSettings mine = pane.GetSettings();
             pane.ApplySettings(other.GetSettings());
             other.ApplySettings(mine);
+            // Mono's TabControl takes the focus when its tabs are set, which made the neighbour active.
+            SetActivePane(pane);
         }
 
         internal void ApplyTheme(AppTheme theme)
