@@ -308,12 +308,33 @@ namespace MatrixExplorer
         [DllImport("shell32.dll", CharSet = CharSet.Unicode)]
         private static extern int SHFileOperation(ref SHFILEOPSTRUCT lpFileOp);
 
+        [DllImport("shell32.dll", CharSet = CharSet.Unicode)]
+        private static extern int SHFileOperation(ref SHFILEOPSTRUCT32 lpFileOp);
+
         /// <summary>
         /// Field order and Unicode marshalling must match the native struct exactly, or the call
         /// reads wrong offsets.
         /// </summary>
         [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
         private struct SHFILEOPSTRUCT
+        {
+            public IntPtr hwnd;
+            public uint wFunc;
+            public string pFrom;
+            public string pTo;
+            public ushort fFlags;
+            [MarshalAs(UnmanagedType.Bool)]
+            public bool fAnyOperationsAborted;
+            public IntPtr hNameMappings;
+            public string lpszProgressTitle;
+        }
+
+        /// <summary>
+        /// The same struct as a 32-bit process sees it: there shellapi.h packs it to one byte, so
+        /// fAnyOperationsAborted follows fFlags with no padding.
+        /// </summary>
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode, Pack = 1)]
+        private struct SHFILEOPSTRUCT32
         {
             public IntPtr hwnd;
             public uint wFunc;
@@ -342,7 +363,20 @@ namespace MatrixExplorer
 
             // A nonzero return is a shell error code. When the user cancels, fAnyOperationsAborted
             // comes back set, so callers must check both fields.
-            int result = SHFileOperation(ref op);
+            int result;
+            if (IntPtr.Size == 4)
+            {
+                SHFILEOPSTRUCT32 op32 = new SHFILEOPSTRUCT32();
+                op32.hwnd = op.hwnd;
+                op32.wFunc = op.wFunc;
+                op32.pFrom = op.pFrom;
+                op32.pTo = op.pTo;
+                op32.fFlags = op.fFlags;
+                result = SHFileOperation(ref op32);
+                op.fAnyOperationsAborted = op32.fAnyOperationsAborted;
+            }
+            else
+                result = SHFileOperation(ref op);
             // op is passed by ref, so fAnyOperationsAborted here holds the value written back by
             // the call.
             return new ShellFileOperationResult(result, op.fAnyOperationsAborted);

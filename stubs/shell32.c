@@ -18,6 +18,10 @@
 
 #define FO_COPY 0x0002
 
+/* As in shellapi.h, a 32-bit build packs the struct to one byte, as ShellFileOperation passes it. */
+#if UINTPTR_MAX == 0xFFFFFFFF
+#pragma pack(push, 1)
+#endif
 typedef struct
 {
     void *hwnd;
@@ -29,6 +33,9 @@ typedef struct
     void *hNameMappings;
     const uint16_t *lpszProgressTitle;
 } SHFILEOPSTRUCTW;
+#if UINTPTR_MAX == 0xFFFFFFFF
+#pragma pack(pop)
+#endif
 
 /* Converts one null-terminated UTF-16 string to UTF-8 in out (PATH_MAX bytes). */
 static void to_utf8(const uint16_t *in, char *out)
