@@ -373,10 +373,9 @@ namespace MatrixExplorer
 
     protected override void WndProc(ref Message m)
     {
-      // Handles WM_ERASEBKGND (the constant is declared at the bottom of the class) so the pane
-      // number is painted into the background. Returning 1 tells Windows the background is erased,
-      // so the base class never repaints over the number.
-      if (m.Msg == 0x0014)
+      // Handles WM_ERASEBKGND so the pane number is painted into the background. Returning 1 tells
+      // Windows the background is erased, so the base class never repaints over the number.
+      if (m.Msg == WM_ERASEBKGND)
       {
         // The erase message carries the device context in WParam. The Graphics wrapper is disposed
         // here, but the DC itself belongs to the caller.
