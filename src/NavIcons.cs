@@ -346,18 +346,18 @@ namespace MatrixExplorer
             // base to each side.
             float px = -dy;
             float py = dx;
-            float head_len = 5.2f;
-            float head_width = 4.1f;
+            float headLength = 5.2f;
+            float headWidth = 4.1f;
             // c is the centre of the head's base, 5.2px back from the tip. For a shaft from
             // (3.5,8) to (13.5,8) the unit direction is (1,0), so c is (8.3,8) and the base
             // corners are (8.3,12.1) and (8.3,3.9).
-            PointF c = new PointF(e.X - dx * head_len, e.Y - dy * head_len);
+            PointF c = new PointF(e.X - dx * headLength, e.Y - dy * headLength);
 
             PointF[] triangle = new PointF[]
             {
                 e,
-                new PointF(c.X + px * head_width, c.Y + py * head_width),
-                new PointF(c.X - px * head_width, c.Y - py * head_width)
+                new PointF(c.X + px * headWidth, c.Y + py * headWidth),
+                new PointF(c.X - px * headWidth, c.Y - py * headWidth)
             };
             g.FillPolygon(head, triangle);
         }
