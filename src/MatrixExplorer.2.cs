@@ -628,10 +628,7 @@ namespace MatrixExplorer
             try
             {
                 if (_playerHost != null)
-                {
-                    object player = _playerHost.Player;
-                    InvokeComMethod(player, "close");
-                }
+                    InvokeComMethod(_playerHost.Player, "close");
             }
             catch
             {
